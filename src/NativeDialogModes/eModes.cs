@@ -1,0 +1,15 @@
+#if !UNITY_IPHONE && !UNITY_ANDROID
+
+using UnityEngine;
+
+namespace NativeDialogModes
+{
+	public enum eModes
+	{
+		WEBVIEW_DIALOG_MODE = 0,
+		FAST_APP_SWITCH_SHARE_DIALOG = 1,
+	}
+
+}
+
+#endif
