@@ -204,8 +204,8 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 				newCoin = coinPrefabs[5].gameObject;
 			}
 		}
-		else if (gameRound == 5 || gameRound == 6){
-			// Rounds 5 and 6 add the 1-euro coin, about 4% (rand 96 to 99).
+		else if (gameRound >= 5){
+			// Rounds 5, 6 and the bonus round add the 1-euro coin, about 4% (rand 96 to 99).
 			int rand = UnityEngine.Random.Range(0, 100);
 			if(rand <= 8){
 				newCoin = coinPrefabs[0].gameObject;
@@ -378,7 +378,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		
 		ClearCurrentSelections();
 		bGameOver = true;
-		MonoSingleton<ScoreManager>.Instance.EuroScore = score;
+		MonoSingleton<ScoreManager>.Instance.Score = MonoSingleton<ScoreManager>.Instance.EuroScore = score;
 		MonoSingleton<ScoreManager>.Instance.AddGamePlayed();
 		MonoSingleton<ResultsManager>.Instance.ShowResultsWindowWithResults (MonoSingleton<ScoreManager>.Instance);
 		MonoSingleton<ScoreManager>.Instance.SaveEuroScoreObject();
