@@ -271,32 +271,29 @@ public static class Scenes {
 		text.NGUIChainLabel.AddComponent<UILabel>();
 	}
 
+	/// <summary>Sets the inspector fields that the three board managers share, by name, as a scene file does.</summary>
+	static void Wire(MonoBehaviour m, Board b) {
+		var fields = new (string, object)[] {
+			("coinPrefabs", b.coins), ("coinLayer", (LayerMask)(1 << CoinLayer)), ("NGUIPanel", b.panel),
+			("NGUICoinBox", b.coinBox), ("NGUIGameOverBtn", b.gameOver), ("NGUIResultsScreen", b.results),
+			("NGUIForegroundPanel", b.foreground), ("timeLabel", b.time), ("scoreLabel", b.score),
+			("matchAmtLabel", b.match), ("currentTotalLabel", b.total), ("lineMaterial", new Material()),
+			("lineCap", new Texture2D()), ("testSparkle", b.sparkle), ("testTimeEfx", b.timeEfx), ("bonusCoinPrefab", b.bonus) };
+		foreach (var (name, value) in fields)
+			m.GetType().GetField(name).SetValue(m, value);
+	}
+
 	static void BuildGame() {
 		var bm = BuildCommon();
 		var b = BuildBoard(bm, false);
 		var m = b.manager.AddComponent<Manager>();
 		AddTextFactory(b);
 		b.gameOver.AddComponent<GameOverBtn>();
-		m.coinPrefabs = b.coins;
-		m.coinLayer = 1 << CoinLayer;
-		m.NGUIPanel = b.panel;
-		m.NGUICoinBox = b.coinBox;
-		m.NGUIGameOverBtn = b.gameOver;
-		m.NGUIResultsScreen = b.results;
-		m.NGUIForegroundPanel = b.foreground;
+		Wire(m, b);
 		m.NGUISettingsMenu = bm.settingsMenu;
 		m.NGUIAchievementsWindow = bm.achievementsWindow;
-		m.timeLabel = b.time;
-		m.scoreLabel = b.score;
-		m.matchAmtLabel = b.match;
-		m.currentTotalLabel = b.total;
 		m.roundLabel = Label("RoundLabel", ui, "Round", -60, 360);
 		m.gameRoundLabel = Label("GameRoundLabel", ui, "1", 60, 360);
-		m.lineMaterial = new Material();
-		m.lineCap = new Texture2D();
-		m.testSparkle = b.sparkle;
-		m.testTimeEfx = b.timeEfx;
-		m.bonusCoinPrefab = b.bonus;
 	}
 
 	static void BuildEuroMode() {
@@ -304,49 +301,19 @@ public static class Scenes {
 		var b = BuildBoard(bm, true);
 		var m = b.manager.AddComponent<EuroManager>();
 		AddTextFactory(b);
-		m.coinPrefabs = b.coins;
-		m.coinLayer = 1 << CoinLayer;
-		m.NGUIPanel = b.panel;
-		m.NGUICoinBox = b.coinBox;
-		m.NGUIGameOverBtn = b.gameOver;
-		m.NGUIResultsScreen = b.results;
-		m.NGUIForegroundPanel = b.foreground;
-		m.timeLabel = b.time;
-		m.scoreLabel = b.score;
-		m.matchAmtLabel = b.match;
-		m.currentTotalLabel = b.total;
+		Wire(m, b);
 		m.roundLabel = Label("RoundLabel", ui, "Round", -60, 360);
 		m.gameRoundLabel = Label("GameRoundLabel", ui, "1", 60, 360);
-		m.lineMaterial = new Material();
-		m.lineCap = new Texture2D();
-		m.testSparkle = b.sparkle;
-		m.testTimeEfx = b.timeEfx;
-		m.bonusCoinPrefab = b.bonus;
 	}
 
 	static void BuildTutorial() {
 		var bm = BuildCommon();
 		var b = BuildBoard(bm, false);
 		var m = b.manager.AddComponent<TutorialManager>();
-		m.coinPrefabs = b.coins;
-		m.coinLayer = 1 << CoinLayer;
-		m.NGUIPanel = b.panel;
-		m.NGUICoinBox = b.coinBox;
-		m.NGUIGameOverBtn = b.gameOver;
-		m.NGUIResultsScreen = b.results;
-		m.NGUIForegroundPanel = b.foreground;
-		m.timeLabel = b.time;
+		Wire(m, b);
 		m.movesLabel = Label("MovesLabel", ui, "0", -250, 480);
-		m.scoreLabel = b.score;
-		m.matchAmtLabel = b.match;
-		m.currentTotalLabel = b.total;
-		m.testSparkle = b.sparkle;
-		m.testTimeEfx = b.timeEfx;
-		m.bonusCoinPrefab = b.bonus;
 		m.finger = Prefab("Finger");
 		m.finger.AddComponent<UISprite>().spriteName = "Finger";
-		m.lineMaterial = new Material();
-		m.lineCap = new Texture2D();
 		m.tutText1 = Sprite("TutorialText1", ui, "TutorialText1", 0, -450);
 		m.tutText2 = Sprite("TutorialText2", ui, "TutorialText2", 0, -450);
 		m.tutText3 = Sprite("TutorialText3", ui, "TutorialText3", 0, -450);
