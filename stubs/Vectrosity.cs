@@ -6,9 +6,9 @@ using UnityEngine;
 
 namespace Vectrosity
 {
-	public enum LineType { Continuous, Discrete }
-	public enum Joins { Weld, Fill, None }
-	public enum EndCap { Front, Back, Both, Mirror, None }
+	public enum LineType { Continuous }
+	public enum Joins { Weld }
+	public enum EndCap { Mirror, None }
 
 	public class VectorLine
 	{

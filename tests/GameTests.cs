@@ -22,11 +22,29 @@ public class GameTests : Play
 
 	static bool Variety(IEnumerable<int> values) { return new[] { 1, 5, 10, 25 }.All(values.Contains); }
 
+	/// <summary>
+	/// Taps the largest coin below the target, shiny ones aside, for a new coin in its place: a target
+	/// can need more pennies than the board holds, as a completing tap sets the next target before
+	/// its coin leaves.
+	/// </summary>
+	static void Churn() {
+		int[] board = Board();
+		int target = Target();
+		List<int> shiny = ShinyCells();
+		Tap(new[] { Enumerable.Range(0, 25).Where(i => board[i] > 0 && board[i] < target && !shiny.Contains(i)).OrderByDescending(i => board[i]).First() });
+	}
+
 	/// <summary>Pays the whole target with taps, so a new one comes up; shiny coins only when it must.</summary>
 	static void CompleteTarget() {
-		List<int> taps = Pay(Board(), Target(), ShinyCells()) ?? Pay(Board(), Target(), new int[0]);
-		Assert.NotNull(taps);
-		Tap(taps);
+		for (int tries = 0; tries < 10; tries++) {
+			List<int> taps = Pay(Board(), Target(), ShinyCells()) ?? Pay(Board(), Target(), new int[0]);
+			if (taps != null) {
+				Tap(taps);
+				return;
+			}
+			Churn();
+		}
+		Assert.Fail("the target could not be paid");
 	}
 
 	[Fact]
@@ -123,20 +141,21 @@ public class GameTests : Play
 		int[] board = Board();
 		int target = Target();
 		int dime = Array.IndexOf(board, 10);
-		int penny = Array.IndexOf(board, 1);
-		List<int> pay = Pay(board, target - 1, new[] { dime, penny });
+		// Keep a penny or nickel to finish with, and pay the rest first.
+		int last = Enumerable.Range(0, 25).First(i => board[i] < 10 && Pay(board, target - board[i], new[] { i, dime }) != null);
+		List<int> pay = Pay(board, target - board[last], new[] { last, dime });
 		Tap(pay);
-		Assert.Equal(1, Target());
+		Assert.Equal(board[last], Target());
 
 		Assert.Contains("sound: noMatchSound", Do("tap " + Cell(dime)));
-		Assert.Equal(1, Target());
+		Assert.Equal(board[last], Target());
 
-		Tap(new[] { penny });
+		Tap(new[] { last });
 		Assert.InRange(Target(), 20, 29);
 		ScoreManager sm = MonoSingleton<ScoreManager>.Instance;
 		Assert.Equal(pay.Count + 1, sm.NumCoinsCollected);
 		Assert.Equal(target, sm.TotalAmountCollected);
-		Assert.Equal(1, sm.LastAmountCollected);
+		Assert.Equal(board[last], sm.LastAmountCollected);
 	}
 
 	[Fact]
@@ -145,11 +164,14 @@ public class GameTests : Play
 		int score = 0;
 		for (int k = 1; k <= 12; k++) {
 			Assert.InRange(Target(), 10 * k, 10 * k + 9);
-			int[] board = Board();
 			List<int> chain = null;
-			for (int length = 4; chain == null && length >= 2; length--) {
-				int wanted = length;
-				chain = PlayChain(length, p => p.Count == wanted && !Variety(Values(p, board)));
+			for (int tries = 0; chain == null && tries < 5; tries++) {
+				int[] board = Board();
+				for (int length = 4; chain == null && length >= 2; length--) {
+					int wanted = length;
+					chain = PlayChain(length, p => p.Count == wanted && !Variety(Values(p, board)));
+				}
+				if (chain == null) Churn();
 			}
 			Assert.NotNull(chain);
 			score += chain.Count * chain.Count;

@@ -63,12 +63,10 @@ namespace UnityEngine
 			string v = Get(key, 'i');
 			return v == null ? defaultValue : int.Parse(v);
 		}
-		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static void SetInt(string key, int value) { Values[key] = "i" + value; }
 		public static string GetString(string key, string defaultValue) { return Get(key, 's') ?? defaultValue; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static void SetString(string key, string value) { Values[key] = "s" + value; }
-		public static void DeleteAll() { Values.Clear(); }
 
 		public static void Save() {
 			var lines = new List<string>();

@@ -33,7 +33,6 @@ namespace UnityEngine
 		static readonly Stopwatch clock = Stopwatch.StartNew();
 		/// <summary>Real seconds since the engine started.</summary>
 		public static float time { get { return (float)clock.Elapsed.TotalSeconds; } }
-		public static int frameCount { get { return Engine.frame; } }
 	}
 
 	public static class Engine
@@ -274,7 +273,6 @@ namespace UnityEngine
 		static readonly Dictionary<int, KeyValuePair<string, Action>> levels = new Dictionary<int, KeyValuePair<string, Action>>();
 
 		public static string loadedLevelName { get; private set; }
-		public static int loadedLevel { get; private set; }
 
 		/// <summary>The host's part: what builds scene number index, in place of a scene file.</summary>
 		public static void RegisterLevel(int index, string name, Action build) {
@@ -287,7 +285,6 @@ namespace UnityEngine
 		public static void LoadLevelNow(int index) {
 			KeyValuePair<string, Action> level = levels[index];
 			Engine.Reset();
-			loadedLevel = index;
 			loadedLevelName = level.Key;
 			Engine.Build(level.Value);
 		}

@@ -213,8 +213,6 @@ namespace UnityEngine
 			if (!wasActive && gameObject.activeInHierarchy) Engine.Activated(gameObject);
 		}
 
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 		public void Rotate(Vector3 eulers) { eulerAngles = eulerAngles + eulers; }
 	}
 }

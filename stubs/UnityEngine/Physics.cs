@@ -41,7 +41,6 @@ namespace UnityEngine
 	{
 		public Collider collider;
 		public Vector3 point;
-		public float distance;
 	}
 
 	public struct LayerMask
@@ -101,7 +100,7 @@ namespace UnityEngine
 				var point = new Vector3(ray.origin.x, ray.origin.y, centre.z - half.z);
 				float along = point.z - ray.origin.z;
 				if (along < 0 || along > distance) continue;
-				hits.Add(new RaycastHit { collider = box, point = point, distance = along });
+				hits.Add(new RaycastHit { collider = box, point = point });
 			}
 			return hits.ToArray();
 		}
