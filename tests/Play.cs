@@ -67,7 +67,10 @@ public abstract class Play : IDisposable
 	protected static int[] Board() { return Cells().Select(c => c.Length == 0 ? 0 : int.Parse(c.TrimEnd('*', '+', '-'))).ToArray(); }
 
 	/// <summary>Shiny coins' cells: left alone by the taps that pay a target.</summary>
-	protected static List<int> ShinyCells() { return Enumerable.Range(0, 25).Where(i => Cells()[i].Contains("*")).ToList(); }
+	protected static List<int> ShinyCells() {
+		string[] cells = Cells();
+		return Enumerable.Range(0, 25).Where(i => cells[i].Contains("*")).ToList();
+	}
 
 	static string[] Cells() {
 		string[] rows = Host.Show().Split('\n').Skip(1).Take(5).ToArray();

@@ -209,7 +209,6 @@ namespace UnityEngine
 				((Component)obj).gameObject.components.Remove((Component)obj);
 			}
 			obj.destroyed = true;
-			behaviours.RemoveAll(b => b.destroyed);
 		}
 
 		/// <summary>One frame: start what is new, Update, resume due coroutines, carry out destroys and a pending LoadLevel.</summary>
@@ -236,6 +235,7 @@ namespace UnityEngine
 				pendingDestroys.Clear();
 				foreach (Object o in batch) DestroyNow(o);
 			}
+			behaviours.RemoveAll(b => b.destroyed);
 			if (pendingLevel >= 0) {
 				int level = pendingLevel;
 				pendingLevel = -1;
@@ -251,6 +251,7 @@ namespace UnityEngine
 		/// <summary>Destroys every object at once and forgets pending work.</summary>
 		public static void Reset() {
 			foreach (GameObject go in objects.ToList()) DestroyNow(go);
+			behaviours.Clear();
 			coroutines.Clear();
 			pendingDestroys.Clear();
 			pendingAwakes.Clear();
