@@ -16,13 +16,10 @@ namespace UnityEngine
 		internal IEnumerator routine;
 		internal float resumeAt;
 		internal int resumeFrame;
-		internal Coroutine waitingFor;
 		internal bool finished;
 	}
 
-	public class YieldInstruction { }
-
-	public sealed class WaitForSeconds : YieldInstruction
+	public sealed class WaitForSeconds
 	{
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
@@ -68,9 +65,7 @@ namespace UnityEngine
 			MethodInfo m = Methods(mb.GetType(), name).FirstOrDefault(x => x.GetParameters().Length == args.Length);
 			if (m == null) return;
 			try {
-				object result = m.Invoke(mb, args.Length == 0 ? null : args);
-				// A Start that is a coroutine runs as one.
-				if (result is IEnumerator) StartCoroutine(mb, (IEnumerator)result);
+				m.Invoke(mb, args.Length == 0 ? null : args);
 			} catch (TargetInvocationException e) {
 				Debug.LogError(mb.GetType().Name + "." + name + ": " + e.InnerException);
 			}
@@ -188,7 +183,6 @@ namespace UnityEngine
 			}
 			object yielded = co.routine.Current;
 			co.resumeAt = 0;
-			co.waitingFor = yielded as Coroutine;
 			co.resumeFrame = frame + 1;
 			if (yielded is WaitForSeconds) co.resumeAt = Time.time + ((WaitForSeconds)yielded).seconds;
 		}
@@ -226,7 +220,7 @@ namespace UnityEngine
 			foreach (Coroutine co in coroutines.ToList()) {
 				if (co.owner.destroyed) co.finished = true;
 				if (co.finished) continue;
-				bool due = co.waitingFor != null ? co.waitingFor.finished : co.resumeAt > 0 ? Time.time >= co.resumeAt : frame >= co.resumeFrame;
+				bool due = co.resumeAt > 0 ? Time.time >= co.resumeAt : frame >= co.resumeFrame;
 				if (due) Step(co);
 			}
 			coroutines.RemoveAll(c => c.finished);
