@@ -161,12 +161,15 @@ public sealed class AchievementManager : MonoSingleton<AchievementManager> {
 	/// <param name="a">The achievement.</param>
 	public void AddAchievementBoxToQueue(Achievement a) {
 		string achievementText;
+		// The level announced is the one after the last announced, which is below the level reached
+		// when a change jumps several.
+		int levelValue = a.levels[achievementLevels[a]];
 
 		// "$" amounts are stored in cents; 1250 shows as 12.50 in the device's currency format.
 		if (a.achievementUnit == "$") {
-			achievementText = string.Format("{0} - {1:c}", a.displayName, GetCurrentAchievementLevelValue(a)/100f);	
+			achievementText = string.Format("{0} - {1:c}", a.displayName, levelValue/100f);	
 		}  else {
-			achievementText = string.Format("{0} - {1} {2}", a.displayName, GetCurrentAchievementLevelValue(a), a.achievementUnit);
+			achievementText = string.Format("{0} - {1} {2}", a.displayName, levelValue, a.achievementUnit);
 		}
 
 		boxesToDisplay.Enqueue(achievementText);
@@ -233,7 +236,7 @@ public sealed class AchievementManager : MonoSingleton<AchievementManager> {
 		}
 		
 		// Rises by one per event even when the value jumped several levels. Later changes to the
-		// same property announce the remaining levels one at a time.
+		// same property announce the remaining levels one at a time, each with its own value.
 		if (GetAchievementLevel(thisAchievement) > achievementLevels[thisAchievement]) {
 			AddAchievementBoxToQueue(thisAchievement);
 			achievementLevels[thisAchievement]++;
@@ -299,8 +302,7 @@ public sealed class AchievementManager : MonoSingleton<AchievementManager> {
 	/// <returns>The current achievement level value.</returns>
 	/// <param name="a">The achievement.</param>
 	public int GetCurrentAchievementLevelValue(Achievement a) {
-		// Called when the level is 0, this indexes levels[-1] and throws. The popup only asks
-		// after a level is gained.
+		// Called when the level is 0, this indexes levels[-1] and throws.
 		return GetNextAchievementLevelValue(a, true);
 	}
 

@@ -59,6 +59,8 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 	
 	private TimeSpan pauseTime;
 	private DateTime end;
+	private int countdownRun = 0;
+	private int tickerRun = 0;
 
 	public GameObject testSparkle;
 	public GameObject testTimeEfx;
@@ -69,15 +71,15 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 
 	/// <summary>
 	/// Pausing records the time left, because the countdown coroutine exits while bMenuUp is set.
-	/// Resuming starts a new countdown from that value, adding one second to make up for the
-	/// truncation to whole seconds.
+	/// Resuming a paused, running game starts a new countdown from that value, adding one second to
+	/// make up for the truncation to whole seconds.
 	/// </summary>
 	public void PauseGameForMenu(bool pause){
 		if(pause){
 			bMenuUp =  true;
 			pauseTime =  end - System.DateTime.Now;
 		}
-		else{
+		else if(bMenuUp && !bGameOver){
 			bMenuUp =  false;
 			StartCoroutine( TimerCountdown((int)pauseTime.TotalSeconds + 1) );
 		}
@@ -151,7 +153,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 				int five = ((newStep/8)) * digit + newEnd + (-newStep) + two;
 				
 				if(rand <= one){
-					newCoin = coinPrefabs[UnityEngine.Random.Range(0,1)].gameObject;
+					newCoin = coinPrefabs[UnityEngine.Random.Range(0,2)].gameObject;
 				}
 				else if (rand <= two){
 					newCoin = coinPrefabs[2].gameObject;
@@ -282,6 +284,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		UpdateLabels();
 		
 		gameRound =1;
+		roundLabel.text = "Round";
 		gameRoundLabel.text = gameRound.ToString();
 
 		scoreBonusTime = 0;
@@ -331,16 +334,17 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 	/// <summary>
 	/// end is the shared deadline. Bonuses and penalties move it directly, so the remaining time is
 	/// recomputed every half second rather than counted down. The loop stops without calling
-	/// GameOver when a menu is up.
+	/// GameOver when a menu is up or a newer countdown has started.
 	/// </summary>
 	IEnumerator TimerCountdown(int seconds){
 
 		end = System.DateTime.Now.AddSeconds (seconds);
 		var ts = end - System.DateTime.Now;
+		var run = ++countdownRun;
 		
 		while(ts.Ticks > 0){
 			
-			if(bMenuUp){
+			if(bMenuUp || run != countdownRun){
 				yield break;
 			}
 			// A fresh 121 s timer shows "2:00" on the first pass, because slightly less than 121 s
@@ -355,10 +359,12 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 
 	/// <summary>
 	/// Moves the displayed score toward the real one in about 1.5 s. A gap of 100 waits 0.015 s per
-	/// tick. A gap of 10 would wait 0.15 s, so it is capped to 0.08 s.
+	/// tick. A gap of 10 would wait 0.15 s, so it is capped to 0.08 s. A restart's new ticker ends
+	/// this one.
 	/// </summary>
 	IEnumerator scoreTicker(){
-		while(true){
+		var run = ++tickerRun;
+		while(run == tickerRun){
 			if(tickerScore < score){
 				scoreTickInterval = 1.5f/(score-tickerScore);
 				if (scoreTickInterval > 0.08f){
@@ -588,6 +594,8 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 				// The line is only created once there are two points. endCap is cleared before
 				// Resize and set again afterwards, so the cap is rebuilt on the new last segment.
 				if(selectListLocations.Count == 2){
+					// A chain cut back to its first coin still holds its old line.
+					VectorLine.Destroy(ref selectLine);
 					selectLine = new VectorLine("selectLine",selectListLocations.ToArray(), Color.white, lineMaterial, 15.0f, LineType.Continuous, Joins.Weld);
 					selectLine.endCap = "RoundEnd";
 					selectLine.continuousTexture =  true;

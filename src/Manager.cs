@@ -21,7 +21,8 @@ public sealed class Manager : MonoSingleton<Manager> {
             // Remaining time is captured so the countdown can be restarted; the running
             // TimerCountdown exits on its own once bMenuUp is set.
             pauseTime = end - DateTime.Now;
-        } else {
+        } else if (bMenuUp && !bGameOver) {
+            // Only a paused, running game has a countdown to resume.
             bMenuUp = false;
             // One second is added because TotalSeconds is truncated, so a resume never loses the
             // partial second.
@@ -60,6 +61,7 @@ public sealed class Manager : MonoSingleton<Manager> {
     
     TimeSpan pauseTime;
     DateTime end;
+    int countdownRun, tickerRun;
     public Material lineMaterial;
     public Texture2D lineCap;
     
@@ -204,6 +206,7 @@ public sealed class Manager : MonoSingleton<Manager> {
         matchDigit = 10;
         UpdateLabels();
         gameRound = 1;
+        roundLabel.text = "Round";
         gameRoundLabel.text = gameRound.ToString();
         scoreBonusTime = 0;
         tickerScore = 0;
@@ -260,11 +263,12 @@ public sealed class Manager : MonoSingleton<Manager> {
     
     IEnumerator TimerCountdown(int seconds) {
         end = DateTime.Now.AddSeconds(seconds);
+        var run = ++countdownRun;
         TimeSpan ts;
         // The deadline is reread each pass, so bonus and penalty seconds added to end take effect
-        // without restarting the coroutine.
+        // without restarting the coroutine. A newer countdown ends this one.
         while ((ts = end - DateTime.Now).Ticks > 0) {
-            if (bMenuUp) {
+            if (bMenuUp || run != countdownRun) {
                 yield break;
             }
             timeLabel.text = String.Format("{0}:{1:D2}", ts.Minutes, ts.Seconds);
@@ -273,7 +277,9 @@ public sealed class Manager : MonoSingleton<Manager> {
         GameOver();
     }
     IEnumerator scoreTicker() {
-        while (true) {
+        // A restart's new ticker ends this one.
+        var run = ++tickerRun;
+        while (run == tickerRun) {
             if (tickerScore < score) {
                 // Spreads catching up over about 1.5 seconds, but never waits more than 0.08s per
                 // tick; e.g. a gap of 10 points gives 0.15s, capped to 0.08s.
@@ -436,6 +442,8 @@ public sealed class Manager : MonoSingleton<Manager> {
                     // The line is created only once two points exist; later points resize it. The
                     // end cap is cleared before Resize and restored afterwards.
                     if (selectListLocations.Count == 2) {
+                        // A chain cut back to its first coin still holds its old line.
+                        VectorLine.Destroy(ref selectLine);
                         selectLine = new VectorLine ("selectLine", selectListLocations.ToArray(), Color.white, lineMaterial, selectLineSize, LineType.Continuous, Joins.Weld);
                         selectLine.endCap = "RoundEnd";
                         selectLine.continuousTexture = true;

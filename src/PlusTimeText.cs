@@ -23,13 +23,14 @@ public class PlusTimeText : MonoBehaviour
     {
         var WAIT_TIME = 0.4f;
         // Popups are spaced at least 0.4 s apart: a call 0.1 s after the last one waits 0.3 s
-        // first. Both popup kinds share lastAnimation.
+        // first. Both popup kinds share lastAnimation, which is set to this popup's time before
+        // the wait so that a popup asked for meanwhile waits for the next slot.
         var timeDifference = (float)(DateTime.Now - lastAnimation).TotalSeconds;
+        lastAnimation = DateTime.Now.AddSeconds(Mathf.Max(0f, WAIT_TIME - timeDifference));
         if(timeDifference < WAIT_TIME) {
             yield return new WaitForSeconds(WAIT_TIME - timeDifference);
         }
         
-        lastAnimation = DateTime.Now;
         GameObject bonusTime = NGUITools.AddChild(NGUIForegroundPanel.gameObject, NGUIPlusTextObj) as GameObject;
 
         // Converts the main camera's world point to screen space and then into the NGUI camera's
@@ -64,11 +65,11 @@ public class PlusTimeText : MonoBehaviour
     {
         var WAIT_TIME = 0.4f;
         var timeDifference = (float)(DateTime.Now - lastAnimation).TotalSeconds;
+        lastAnimation = DateTime.Now.AddSeconds(Mathf.Max(0f, WAIT_TIME - timeDifference));
         if (timeDifference < WAIT_TIME)
         {
             yield return new WaitForSeconds(WAIT_TIME - timeDifference);
         }
-        lastAnimation = DateTime.Now;
 
         GameObject negativeTimeObj = NGUITools.AddChild(NGUIForegroundPanel.gameObject, NGUIPlusTextObj) as GameObject;
         // The "-1" popup reuses the same prefab and removes its sprite so only the red label

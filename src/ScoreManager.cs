@@ -242,7 +242,6 @@ public sealed class ScoreManager : MonoSingleton<ScoreManager>, INotifyPropertyC
 
     /// <summary>
     /// Writes fields directly, so no PropertyChanged events fire, and Round restarts at 1.
-    /// LongestChain is left untouched.
     /// </summary>
     public void InitializeScoreObject()
     {
@@ -251,6 +250,7 @@ public sealed class ScoreManager : MonoSingleton<ScoreManager>, INotifyPropertyC
         _lastAmountCollected = 0;
         _totalAmountCollected = 0;
         _numCoinsCollected = 0;
+        _longestChain = 0;
         _bonusCoinsCollected = 0;
         _extraSeconds = 0;
         _gamesPlayed = 0;
@@ -291,9 +291,8 @@ public sealed class ScoreManager : MonoSingleton<ScoreManager>, INotifyPropertyC
         PlayerPrefsX.SetInt("LargestMatchAmount", Mathf.Max(PlayerPrefsX.GetInt("LargestMatchAmount", 0), LargestMatchTotal));
         PlayerPrefsX.SetInt("NumVarietyMatches", PlayerPrefsX.GetInt("NumVarietyMatches", 0) + NumVarietyMatches);
         PlayerPrefsX.SetInt("NumFiveTimesMatches", PlayerPrefsX.GetInt("NumFiveTimesMatches", 0) + NumFiveTimesMatches);
-        // Keeps the minimum, and the default is 0, so with no saved value the stored time stays 0
-        // for non-negative times.
-        PlayerPrefsX.SetInt("CompletionTime", Mathf.Min(PlayerPrefsX.GetInt("CompletionTime", 0), CompletionTime));
+        // Keeps the minimum; with no saved value this game's time is stored.
+        PlayerPrefsX.SetInt("CompletionTime", Mathf.Min(PlayerPrefsX.GetInt("CompletionTime", int.MaxValue), CompletionTime));
 
         // Reads seven saved slots and adds this game's per-type counts before writing back.
         var tempArray = PlayerPrefsX.GetIntArray("CoinsCollected", 0, 7);
@@ -305,12 +304,9 @@ public sealed class ScoreManager : MonoSingleton<ScoreManager>, INotifyPropertyC
         PlayerPrefs.Save();
     }
 
-    /// <summary>
-    /// Unlike SaveScoreObject this does not call PlayerPrefs.Save, so the write is flushed only by
-    /// a later save.
-    /// </summary>
     public void SaveEuroScoreObject()
     {
         PlayerPrefsX.SetInt("EuroHighScore", Mathf.Max(PlayerPrefsX.GetInt("EuroHighScore", 0), EuroScore));
+        PlayerPrefs.Save();
     }
 }

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// Tracks a match label and its target y, which is stepped down as newer labels arrive.
+/// Tracks a match label and its local target y, which is stepped down as newer labels arrive.
 /// </summary>
 public class NumberAnimation {
     public GameObject gameobject;
@@ -10,7 +10,7 @@ public class NumberAnimation {
     public NumberAnimation(GameObject textObject)
     {
         gameobject = textObject;
-        yoffset = textObject.transform.position.y;
+        yoffset = textObject.transform.localPosition.y;
     }
 }
 
@@ -41,8 +41,8 @@ public class TextFactory : MonoBehaviour
     }
 
     /// <summary>
-    /// Large punches are shifted up 85 units and fade out but are never destroyed here; small ones
-    /// stack in the queue.
+    /// Large punches are shifted up 85 units, fade out and are destroyed; small ones stack in the
+    /// queue.
     /// </summary>
     private IEnumerator animateAndDestroy(string text, bool largePunch)
     {
@@ -78,6 +78,10 @@ public class TextFactory : MonoBehaviour
                 // Dequeues the head, which assumes the finishing label is the oldest; eviction can
                 // make that a different entry.
                 textObjsOnScreen.Dequeue();
+                Destroy(testText);
+            }
+            else if (largePunch)
+            {
                 Destroy(testText);
             }
         }

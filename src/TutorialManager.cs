@@ -551,9 +551,8 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 			
 				if(objHit.GetComponent<Coin>().state == CoinState.STATE_TIME)
 				{
-					// Adds 11 seconds to the deadline, while the text shown and the score object
-					// record 10.
-					end = end.AddSeconds(11);
+					// Adds the 10 seconds that the text shown and the score object record.
+					end = end.AddSeconds(10);
 					timeFactory.CreateAnAnimateBonusTime(10, objHit.transform.position);
 					
 					MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(10);
@@ -662,6 +661,8 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 				// end cap is cleared before the resize and put back afterwards.
 				if(selectListLocations.Count == 2)
 				{
+					// A chain cut back to its first coin still holds its old line.
+					VectorLine.Destroy(ref selectLine);
 					selectLine = new VectorLine("selectLine", selectListLocations.ToArray(), Color.white, lineMaterial, selectLineSize, LineType.Continuous, Joins.Weld);
 					selectLine.endCap = "RoundEnd";
 					selectLine.continuousTexture = true;

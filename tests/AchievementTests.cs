@@ -48,6 +48,11 @@ public class AchievementTests : Play
 		Assert.Equal("0 / 10", Part<UILabel>(score, "AchievementProgress").text);
 		Do("click AchievementsBtnClick");
 		Assert.False(IsOpen("AchievementsWindow"));
+
+		// A jump over two levels announces the first with its own value.
+		Stats.Score = 60;
+		Wait(2.5f);
+		Assert.Equal("Score - 10 points", Label("AchievementText"));
 	}
 
 	[Fact]

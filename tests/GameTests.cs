@@ -65,6 +65,8 @@ public class GameTests : Play
 		Assert.Equal(4, Score());
 		Assert.InRange(Target(), 20, 29);
 
+		// The app coming back within half a second of leaving leaves one clock running.
+		Do("pause on", "pause off");
 		// The two-minute clock, less a second a tap.
 		for (int s = 0; s < 130 && !IsOpen("ResultsWindow"); s++) Wait(1);
 		Assert.True(IsOpen("ResultsWindow"));
@@ -79,6 +81,10 @@ public class GameTests : Play
 		// A finished game takes no more moves.
 		Do("tap 0 0");
 		Assert.Equal("$0.00", Label("CurrentTotalLabel"));
+		// Nor does the app coming back start the clock again.
+		Do("pause on", "pause off");
+		Wait(1.5f);
+		Assert.Equal(1, PlayerPrefsX.GetInt("GamesPlayed", 0));
 
 		Assert.Contains("sound: gameStartCoinsDropSound", Do("click OnRestartGameClick"));
 		Assert.False(IsOpen("ResultsWindow"));
@@ -91,6 +97,10 @@ public class GameTests : Play
 	[Fact]
 	public void EuroGameScoresChainsOfEuroCoinsInEuroFormat() {
 		StartGame("EuroMode");
+		// The app coming back without having left does not touch the clock.
+		Do("pause off");
+		Wait(1.5f);
+		Assert.False(IsOpen("ResultsWindow"));
 		int[] board = Board();
 		// The five smallest coins are guaranteed first, in value order.
 		Assert.Equal(new[] { 1, 2, 5, 10, 20 }, board.Take(5));

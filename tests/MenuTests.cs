@@ -32,7 +32,6 @@ public class MenuTests : Play
 		Wait(1.5f);
 		Assert.NotEqual(time, Clock());
 
-		// Resuming within half a second of pausing leaves two clocks running (the original's quirk).
 		Do("click MenuBtnClick");
 		Wait(0.6f);
 		Do("click RestartBtnClick");

@@ -68,6 +68,7 @@ public class StatsTests : Play
 		Assert.Equal(20, Stats.CumulativeNumCoinsCollected());
 		Assert.Equal(3, Stats.CumulativeGamesPlayed());
 		Stats.AddCoinTypesCollected(new List<GameObject> { Coin(CoinType.type.Penny), Coin(CoinType.type.Dime), Coin(CoinType.type.Dollar) });
+		Stats.CompletionTime = 95;
 
 		Stats.SaveScoreObject();
 		Assert.Equal(50, Stats.HighScore());
@@ -76,6 +77,8 @@ public class StatsTests : Play
 		Assert.Equal(3, PlayerPrefsX.GetInt("GamesPlayed", 0));
 		Assert.Equal(20, PlayerPrefsX.GetInt("NumCoinsCollected", 0));
 		Assert.Equal(new[] { 2, 0, 3, 0, 0, 0, 1 }, PlayerPrefsX.GetIntArray("CoinsCollected", 0, 7));
+		// A first time is kept as the best.
+		Assert.Equal(95, PlayerPrefsX.GetInt("CompletionTime", 0));
 
 		PlayerPrefsX.SetInt("EuroHighScore", 100);
 		Stats.EuroScore = 70;
