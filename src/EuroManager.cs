@@ -260,7 +260,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			// Cell i is column i % 5 and row i / 5. For example, i = 7 gives column 2, row 1, at
 			// (360, 363). PopOffCoinAndReplace and isMoreThanOneSpaceAway rely on the same
 			// row-major layout.
-			GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((float)((i % 5) * 142 + 76), (float)((int)i / 5) * 143 + 220), Quaternion.identity);
+			GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((float)((i % GRID_WIDTH) * 142 + 76), (float)((int)i / GRID_HEIGHT) * 143 + 220), Quaternion.identity);
 			newCoin.transform.Rotate(new Vector3(0, 0, UnityEngine.Random.Range(0.0f, 360.0f)));
 			newCoin.transform.localScale = new Vector3(1,1,1);
 			                                 
@@ -317,7 +317,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		// each box sits under its coin.
 		for (int i=0; i < 25; i++) {
 			GameObject coinBox = NGUITools.AddChild(NGUIPanel, NGUICoinBox);
-			coinBox.transform.localPosition = new Vector3((float)((i % 5) * 142 + 76 - 360), (float)((int)i / 5) * 143 + 220 - 600);
+			coinBox.transform.localPosition = new Vector3((float)((i % GRID_WIDTH) * 142 + 76 - 360), (float)((int)i / GRID_HEIGHT) * 143 + 220 - 600);
 		}
 		
 		SetupGame();
@@ -710,7 +710,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		
 		// Same grid-to-world mapping as ResetGameBoard, so the replacement lands exactly on the
 		// old coin's cell.
-		GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((float)((sIdx % 5) * 142 + 76), (float)((int)sIdx / 5) * 143 + 220), Quaternion.identity);
+		GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((float)((sIdx % GRID_WIDTH) * 142 + 76), (float)((int)sIdx / GRID_HEIGHT) * 143 + 220), Quaternion.identity);
 		newCoin.transform.parent = this.transform;
 		
 		newCoin.SetActive(false);
@@ -740,7 +740,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		if(withBonus){
 			GameObject bonusObj;
 			
-			bonusObj = (GameObject)Instantiate(bonusCoinPrefab.gameObject, new Vector3((float)((sIdx % 5) * 142 + 76), (float)((int)sIdx / 5) * 143 + 220), Quaternion.identity);
+			bonusObj = (GameObject)Instantiate(bonusCoinPrefab.gameObject, new Vector3((float)((sIdx % GRID_WIDTH) * 142 + 76), (float)((int)sIdx / GRID_HEIGHT) * 143 + 220), Quaternion.identity);
 			
 			data = new Hashtable();
 			data.Add("obj", bonusObj);
@@ -1119,11 +1119,11 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		int lastTouchIdx = System.Array.IndexOf(sArray, touchList[touchList.Count - 1].GetComponent<Coin>());
 		int newTouchIdx = System.Array.IndexOf(sArray, c);
 		
-		int lastColumn = lastTouchIdx % 5;
-		int lastRow = lastTouchIdx / 5;
+		int lastColumn = lastTouchIdx % GRID_WIDTH;
+		int lastRow = lastTouchIdx / GRID_HEIGHT;
 		
-		int nextColumn = newTouchIdx % 5;
-		int nextRow = newTouchIdx / 5;
+		int nextColumn = newTouchIdx % GRID_WIDTH;
+		int nextRow = newTouchIdx / GRID_HEIGHT;
 		
 		if(Mathf.Abs(lastColumn - nextColumn) <= 1 && Mathf.Abs(lastRow - nextRow) <= 1){
 			return false;

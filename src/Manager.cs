@@ -826,10 +826,10 @@ public sealed class Manager : MonoSingleton<Manager> {
         // Uses the 5-column grid; positions come from sArray slots, not screen coordinates.
         var lastIdx = Array.IndexOf(sArray, touchList[touchList.Count - 1].GetComponent<Coin>());
         var thisIdx = Array.IndexOf(sArray, c);
-        int lastX = lastIdx % 5;
-        int lastY = lastIdx / 5;
-        int thisX = thisIdx % 5;
-        int thisY = thisIdx / 5;
+        int lastX = lastIdx % GRID_WIDTH;
+        int lastY = lastIdx / GRID_HEIGHT;
+        int thisX = thisIdx % GRID_WIDTH;
+        int thisY = thisIdx / GRID_HEIGHT;
         if (Mathf.Abs(lastX - thisX) <= 1 && Mathf.Abs(lastY - thisY) <= 1)
             return false;
         return true;

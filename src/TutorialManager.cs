@@ -252,19 +252,19 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 				{
 					// Step 1 uses cells 11, 12 and 13 (dime, penny, nickel). Together they make 10
 					// + 1 + 5 = 16, the target set for step 1 in tutorialSteps.
-					newCoin = (GameObject)Instantiate(coinPrefabs[2].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[2].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else if(i == 12)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[0].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[0].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else if(i == 13)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[1].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[1].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else
 				{
-					newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 					s = newCoin.GetComponent<tk2dSprite>();
 					c = newCoin.GetComponent<BoxCollider>();
 					s.color = new Color(0.4f, 0.4f, 0.4f, 1f);
@@ -278,19 +278,19 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 				// + 1 + 25 = 46, the step 2 target.
 				if(i == 11 || i == 3)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[2].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[2].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else if(i == 12)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[0].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[0].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else if(i == 7)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[3].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[3].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else
 				{
-					newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 					s = newCoin.GetComponent<tk2dSprite>();
 					c = newCoin.GetComponent<BoxCollider>();
 					s.color = new Color(0.4f, 0.4f, 0.4f, 1f);
@@ -305,20 +305,20 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 				// dimes then complete it.
 				if(i == 10 || i == 11 || i == 12 || i == 7 || i == 2)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[2].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[2].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else if(i == 0)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[0].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[0].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 					iTween.PunchScale(newCoin, iTween.Hash("x", 0.2f, "y", 0.2f, "time", 0.9f, "looptype", iTween.LoopType.loop));
 				}
 				else if(i == 1 || i == 5 || i == 6)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[3].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[3].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else
 				{
-					newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 					s = newCoin.GetComponent<tk2dSprite>();
 					c = newCoin.GetComponent<BoxCollider>();
 					s.color = new Color(0.4f, 0.4f, 0.4f, 1f);
@@ -332,21 +332,21 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 				// That is 10 + 1 + 25 + 1 + 10 = 47, the step 4 target.
 				if(i == 10 || i == 12)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[2].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[2].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else if(i == 11 || i == 14)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[0].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[0].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 				}
 				else if(i == 13)
 				{
-					newCoin = (GameObject)Instantiate(coinPrefabs[3].gameObject, new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(coinPrefabs[3].gameObject, new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 					Coin thisC = newCoin.GetComponent<Coin>();
 					AddEffect(thisC, CoinState.STATE_SHINY); 
 				}
 				else
 				{
-					newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((i%5)*142 + 76, (i/5)*143 + 220), Quaternion.identity);
+					newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((i%GRID_WIDTH)*142 + 76, (i/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 					s = newCoin.GetComponent<tk2dSprite>();
 					c = newCoin.GetComponent<BoxCollider>();
 					s.color = new Color(0.4f, 0.4f, 0.4f, 1f);
@@ -410,7 +410,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 			GameObject go = NGUITools.AddChild(NGUIPanel, NGUICoinBox);
 			// Same grid as the coins, shifted by (-360, -600) into the panel's local space. Cell
 			// 12 lands at (0, -94).
-			go.transform.localPosition = new Vector3((i%5)*142 + 76 - 360, (i/5)*143 + 220 - 600);
+			go.transform.localPosition = new Vector3((i%GRID_WIDTH)*142 + 76 - 360, (i/GRID_HEIGHT)*143 + 220 - 600);
 		}
 		
 		SetupGame();
@@ -781,7 +781,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 		// We have to set the value BEFORE it's destroyed
 		AddOrRemoveCoin(sArray[index].CoinValue, false);
 		
-		GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((index%5)*142 + 76, (index/5)*143 + 220), Quaternion.identity);	
+		GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((index%GRID_WIDTH)*142 + 76, (index/GRID_HEIGHT)*143 + 220), Quaternion.identity);	
 		newCoin.transform.parent = this.transform;
 		newCoin.SetActive(false);
 				
@@ -803,7 +803,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 		
 		if(withBonus)
 		{
-			GameObject newBonusCoin = (GameObject)Instantiate(bonusCoinPrefab.gameObject, new Vector3((index%5)*142 + 76, (index/5)*143 + 220), Quaternion.identity);
+			GameObject newBonusCoin = (GameObject)Instantiate(bonusCoinPrefab.gameObject, new Vector3((index%GRID_WIDTH)*142 + 76, (index/GRID_HEIGHT)*143 + 220), Quaternion.identity);
 
 			hashOld = new Hashtable();
 			hashOld.Add("obj", newBonusCoin);
@@ -1131,10 +1131,10 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 		int k = Array.IndexOf(sArray, touchList[touchList.Count-1].GetComponent<Coin>());		
 		int j = Array.IndexOf(sArray, c);
 		
-		int kx = k % 5;
-		int ky = k / 5;
-		int jx = j % 5;
-		int jy = j / 5;
+		int kx = k % GRID_WIDTH;
+		int ky = k / GRID_HEIGHT;
+		int jx = j % GRID_WIDTH;
+		int jy = j / GRID_HEIGHT;
 		
 		
 		if(Mathf.Abs(kx - jx) <= 1 && Mathf.Abs(ky - jy) <= 1)
