@@ -260,7 +260,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			// Cell i is column i % 5 and row i / 5. For example, i = 7 gives column 2, row 1, at
 			// (360, 363). PopOffCoinAndReplace and isMoreThanOneSpaceAway rely on the same
 			// row-major layout.
-			GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((float)((i % GRID_WIDTH) * 142 + 76), (float)((int)i / GRID_HEIGHT) * 143 + 220), Quaternion.identity);
+			GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((i % GRID_WIDTH) * 142 + 76, (i / GRID_HEIGHT) * 143 + 220), Quaternion.identity);
 			newCoin.transform.Rotate(new Vector3(0, 0, UnityEngine.Random.Range(0.0f, 360.0f)));
 			newCoin.transform.localScale = new Vector3(1,1,1);
 			                                 
@@ -306,7 +306,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		StartCoroutine( scoreTicker() );
 		SetNewMatchAmount();
 
-		textFactory.PunchRoundText(Convert.ToInt32(gameRoundLabel.text));
+		textFactory.PunchRoundText(gameRound);
 	}
 	
 	void Start () {
@@ -317,7 +317,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		// each box sits under its coin.
 		for (int i=0; i < 25; i++) {
 			GameObject coinBox = NGUITools.AddChild(NGUIPanel, NGUICoinBox);
-			coinBox.transform.localPosition = new Vector3((float)((i % GRID_WIDTH) * 142 + 76 - 360), (float)((int)i / GRID_HEIGHT) * 143 + 220 - 600);
+			coinBox.transform.localPosition = new Vector3((i % GRID_WIDTH) * 142 + 76 - 360, (i / GRID_HEIGHT) * 143 + 220 - 600);
 		}
 		
 		SetupGame();
@@ -397,8 +397,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 	/// the corners of a collider around a round coin are ignored.
 	/// </summary>
 	List<RaycastHit> RaycastCoins(Vector3 pos){
-		Ray r = new Ray();
-		r = Camera.main.ScreenPointToRay(pos);
+		Ray r = Camera.main.ScreenPointToRay(pos);
 		
 		RaycastHit[] rh = Physics.RaycastAll(r, Mathf.Infinity, coinLayer);
 		
@@ -421,8 +420,8 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 	/// </summary>
 	void UpdateLabels(){
 		scoreLabel.text = String.Format("{0}", tickerScore);
-		matchAmtLabel.text = String.Format(CultureInfo.CreateSpecificCulture("de-DE"), "{0:C}", ((float)matchAmount/100.0f));
-		currentTotalLabel.text = String.Format(CultureInfo.CreateSpecificCulture("de-DE"), "{0:C}", ((float)totalMatched/100.0f));
+		matchAmtLabel.text = String.Format(CultureInfo.CreateSpecificCulture("de-DE"), "{0:C}", matchAmount/100.0f);
+		currentTotalLabel.text = String.Format(CultureInfo.CreateSpecificCulture("de-DE"), "{0:C}", totalMatched/100.0f);
 	}
 
 	/// <summary>
@@ -702,15 +701,14 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		
 		int sIdx = Array.IndexOf(this.sArray, g.GetComponent<Coin>());
 		
-		Vector3 reusablePos = new Vector3(0,0,0);
-		reusablePos = g.transform.position;
+		Vector3 reusablePos = g.transform.position;
 		
 		g.GetComponent<Coin>().coinCanBeTouched = false;
 		AddOrRemoveCoin(sArray[sIdx].EuroCoinValue, false);
 		
 		// Same grid-to-world mapping as ResetGameBoard, so the replacement lands exactly on the
 		// old coin's cell.
-		GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((float)((sIdx % GRID_WIDTH) * 142 + 76), (float)((int)sIdx / GRID_HEIGHT) * 143 + 220), Quaternion.identity);
+		GameObject newCoin = (GameObject)Instantiate(getNewCoin(), new Vector3((sIdx % GRID_WIDTH) * 142 + 76, (sIdx / GRID_HEIGHT) * 143 + 220), Quaternion.identity);
 		newCoin.transform.parent = this.transform;
 		
 		newCoin.SetActive(false);
@@ -740,7 +738,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 		if(withBonus){
 			GameObject bonusObj;
 			
-			bonusObj = (GameObject)Instantiate(bonusCoinPrefab.gameObject, new Vector3((float)((sIdx % GRID_WIDTH) * 142 + 76), (float)((int)sIdx / GRID_HEIGHT) * 143 + 220), Quaternion.identity);
+			bonusObj = (GameObject)Instantiate(bonusCoinPrefab.gameObject, new Vector3((sIdx % GRID_WIDTH) * 142 + 76, (sIdx / GRID_HEIGHT) * 143 + 220), Quaternion.identity);
 			
 			data = new Hashtable();
 			data.Add("obj", bonusObj);
@@ -975,7 +973,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			
 			redoBoard();
 			
-			textFactory.PunchRoundText(Convert.ToInt32(gameRoundLabel.text));
+			textFactory.PunchRoundText(gameRound);
 		}
 		else if(gameRound == 2 && matchDigit < 10 ){
 			matchDigit = 50;
@@ -985,7 +983,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			
 			redoBoard();
 			
-			textFactory.PunchRoundText(Convert.ToInt32(gameRoundLabel.text));
+			textFactory.PunchRoundText(gameRound);
 		}
 		else if (gameRound == 3 && matchDigit > 300 ){
 			
@@ -996,7 +994,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			
 			redoBoard();
 			
-			textFactory.PunchRoundText(Convert.ToInt32(gameRoundLabel.text));
+			textFactory.PunchRoundText(gameRound);
 		}
 		else if (gameRound == 4 && matchDigit < 50){
 			matchDigit = 100;
@@ -1006,7 +1004,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			
 			redoBoard();
 			
-			textFactory.PunchRoundText(Convert.ToInt32(gameRoundLabel.text));
+			textFactory.PunchRoundText(gameRound);
 		}
 		else if (gameRound == 5 && matchDigit > 600){
 			gameRound =6;
@@ -1016,7 +1014,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			
 			redoBoard();
 			
-			textFactory.PunchRoundText(Convert.ToInt32(gameRoundLabel.text));
+			textFactory.PunchRoundText(gameRound);
 		}
 		else if (gameRound == 6 && matchDigit < 100){
 			matchDigit = 100;

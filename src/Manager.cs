@@ -306,8 +306,7 @@ public sealed class Manager : MonoSingleton<Manager> {
     }
 
     List<RaycastHit> RaycastCoins(Vector3 pos) {
-        var ray = new Ray();
-        ray = Camera.main.ScreenPointToRay(pos);
+        var ray = Camera.main.ScreenPointToRay(pos);
         var hits = Physics.RaycastAll(ray, Mathf.Infinity, coinLayer);
         var coinHits = new List<RaycastHit>();
         foreach (var h in hits) {

@@ -31,7 +31,7 @@ public class PlusTimeText : MonoBehaviour
             yield return new WaitForSeconds(WAIT_TIME - timeDifference);
         }
         
-        GameObject bonusTime = NGUITools.AddChild(NGUIForegroundPanel.gameObject, NGUIPlusTextObj) as GameObject;
+        GameObject bonusTime = NGUITools.AddChild(NGUIForegroundPanel.gameObject, NGUIPlusTextObj);
 
         // Converts the main camera's world point to screen space and then into the NGUI camera's
         // world space; z is zeroed to sit on the UI plane.
@@ -71,7 +71,7 @@ public class PlusTimeText : MonoBehaviour
             yield return new WaitForSeconds(WAIT_TIME - timeDifference);
         }
 
-        GameObject negativeTimeObj = NGUITools.AddChild(NGUIForegroundPanel.gameObject, NGUIPlusTextObj) as GameObject;
+        GameObject negativeTimeObj = NGUITools.AddChild(NGUIForegroundPanel.gameObject, NGUIPlusTextObj);
         // The "-1" popup reuses the same prefab and removes its sprite so only the red label
         // shows.
         Destroy(negativeTimeObj.GetComponentInChildren<UISprite>());

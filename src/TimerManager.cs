@@ -46,7 +46,7 @@ public class TextFactory : MonoBehaviour
     /// </summary>
     private IEnumerator animateAndDestroy(string text, bool largePunch)
     {
-        GameObject testText = NGUITools.AddChild(NGUIForegroundPanel.gameObject, NGUIChainLabel) as GameObject;
+        GameObject testText = NGUITools.AddChild(NGUIForegroundPanel.gameObject, NGUIChainLabel);
         var lblComponent = testText.GetComponentInChildren<UILabel>();
         lblComponent.text = text;
         var lengthOfAnimation = 1.1f;

@@ -467,8 +467,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 	
 	private List<RaycastHit> RaycastCoins (Vector3 pos)
 	{
-		Ray ray = new Ray();
-		ray = Camera.main.ScreenPointToRay(pos);
+		Ray ray = Camera.main.ScreenPointToRay(pos);
 		RaycastHit[] results = Physics.RaycastAll(ray, float.PositiveInfinity, coinLayer.value);
 		
 		List<RaycastHit> resultList = new List<RaycastHit>();
@@ -712,7 +711,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 		// This is to sort out if we get extra time bonus scores
 		if((score - scoreBonusTime) > 100)
 		{
-			int timeBonus = Convert.ToInt16(Math.Truncate((decimal)((score - scoreBonusTime) / 100)));
+			int timeBonus = (score - scoreBonusTime) / 100;
 			
 			end = end.AddSeconds(timeBonus * 3);
 			timeFactory.CreateAnAnimateBonusTime(timeBonus * 3, new Vector3(scoreLabel.transform.position.x + 50 , scoreLabel.transform.position.y));
