@@ -190,14 +190,14 @@ public sealed class AchievementManager : MonoSingleton<AchievementManager> {
 
 			// Peek, not Dequeue: the entry has to stay queued while shown so
 			// AddAchievementBoxToQueue does not start a second loop.
-			string achivementText = boxesToDisplay.Peek();
+			string achievementText = boxesToDisplay.Peek();
 
 			GameObject achievementBox = NGUITools.AddChild(achievementPanel, this.achievementPopup);
 			// The popup sits at a fixed offset inside achievementPanel.
 			achievementBox.transform.localPosition = new Vector3(0f, -523f, 0f);
 
 			// The prefab must hold at least two UILabels; the second gets the text.
-			achievementBox.GetComponentsInChildren<UILabel>()[1].text = achivementText;
+			achievementBox.GetComponentsInChildren<UILabel>()[1].text = achievementText;
 
 			yield return new WaitForSeconds(1f);
 

@@ -46,10 +46,10 @@ public sealed class AchievementWindow : MonoSingleton<AchievementWindow> {
 			newAchievement.transform.localPosition = new Vector3 (0, i*-141+300);
 
 			// Set the appropriate sprite for the achievement based on the playerspref.
-			UISprite[] AchivementSprites = newAchievement.GetComponentsInChildren<UISprite>( true );
+			UISprite[] AchievementSprites = newAchievement.GetComponentsInChildren<UISprite>( true );
 			// The prefab needs at least two UISprites, the fill bar first and the medal second,
 			// counting inactive ones.
-			AchivementSprites[1].spriteName = spriteNames[ MonoSingleton<AchievementManager>.Instance.GetAchievementLevel(a) ];
+			AchievementSprites[1].spriteName = spriteNames[ MonoSingleton<AchievementManager>.Instance.GetAchievementLevel(a) ];
 
 			// Set up the text.
 			UILabel[] AchievementLabels = newAchievement.GetComponentsInChildren<UILabel> (true);
@@ -59,7 +59,7 @@ public sealed class AchievementWindow : MonoSingleton<AchievementWindow> {
 
 			// Set fill amount to progress towards next target.
 			float progress = (float)MonoSingleton<AchievementManager>.Instance.GetAchievementCurrentValue(a) / (float)MonoSingleton<AchievementManager>.Instance.GetNextAchievementLevelValue(a);
-			((UIFilledSprite)AchivementSprites[0]).fillAmount = progress;
+			((UIFilledSprite)AchievementSprites[0]).fillAmount = progress;
 
 			achievements[i] = newAchievement;
 
@@ -81,8 +81,8 @@ public sealed class AchievementWindow : MonoSingleton<AchievementWindow> {
 			GameObject newAchievement = achievements[i];
 			
 			// Set the appropriate sprite for the achievement based on the playerspref.
-			UISprite[] AchivementSprites = newAchievement.GetComponentsInChildren<UISprite>( true );
-			AchivementSprites[1].spriteName = spriteNames[ MonoSingleton<AchievementManager>.Instance.GetAchievementLevel(a) ];
+			UISprite[] AchievementSprites = newAchievement.GetComponentsInChildren<UISprite>( true );
+			AchievementSprites[1].spriteName = spriteNames[ MonoSingleton<AchievementManager>.Instance.GetAchievementLevel(a) ];
 			
 			// Set up the text.
 			UILabel[] AchievementLabels = newAchievement.GetComponentsInChildren<UILabel> (true);
@@ -92,7 +92,7 @@ public sealed class AchievementWindow : MonoSingleton<AchievementWindow> {
 			
 			// Set fill amount to progress towards next target.
 			float progress = (float)MonoSingleton<AchievementManager>.Instance.GetAchievementCurrentValue(a) / (float)MonoSingleton<AchievementManager>.Instance.GetNextAchievementLevelValue(a);
-			((UIFilledSprite)AchivementSprites[0]).fillAmount = progress;
+			((UIFilledSprite)AchievementSprites[0]).fillAmount = progress;
 
 			achievements[i] = newAchievement;
 			

@@ -397,21 +397,21 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 	/// the corners of a collider around a round coin are ignored.
 	/// </summary>
 	List<RaycastHit> RaycastCoins(Vector3 pos){
-		Ray r = Camera.main.ScreenPointToRay(pos);
+		Ray ray = Camera.main.ScreenPointToRay(pos);
 		
-		RaycastHit[] rh = Physics.RaycastAll(r, Mathf.Infinity, coinLayer);
+		RaycastHit[] hits = Physics.RaycastAll(ray, Mathf.Infinity, coinLayer);
 		
-		List<RaycastHit> rhList = new List<RaycastHit>();
+		List<RaycastHit> coinHits = new List<RaycastHit>();
 		
-		foreach(var h in rh){
+		foreach(var h in hits){
 			var gObj = h.collider.gameObject;
 			float distance = Vector3.Distance(h.point, gObj.transform.position);
 			if(distance < gObj.renderer.bounds.extents.x){
-				rhList.Add(h);
+				coinHits.Add(h);
 			}
 		}
 		
-		return rhList;
+		return coinHits;
 	}
 	
 	/// <summary>
@@ -434,11 +434,11 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			return;
 		}
 		
-		var gObjs = RaycastCoins(e.Position);
+		var coinHits = RaycastCoins(e.Position);
 		
-		foreach(var gObj in gObjs){
+		foreach(var coinHit in coinHits){
 			
-			var newRaycastCoin = gObj.collider.gameObject;
+			var newRaycastCoin = coinHit.collider.gameObject;
 			
 			// Returning here ends the whole loop, so a coin that is still animating blocks every
 			// other hit under the finger.
@@ -483,7 +483,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 				if(newRaycastCoin.GetComponent<Coin>().state == CoinState.STATE_TIME){
 					//Time is done on Tap instead of on Match
 					end = end.AddSeconds(11);
-					timeFactory.CreateAnAnimateBonusTime(10, newRaycastCoin.transform.position);
+					timeFactory.CreateAndAnimateBonusTime(10, newRaycastCoin.transform.position);
 					MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(10);
 				}
 				else if(newRaycastCoin.GetComponent<Coin>().state == CoinState.STATE_SHINY){
@@ -507,7 +507,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			end =  end.AddSeconds (-1);
 
 			MonoSingleton<ScoreManager>.Instance.AddNumCoinsToTotal(1);
-			MonoSingleton<ScoreManager>.Instance.AddAmountToToal(coinValue);
+			MonoSingleton<ScoreManager>.Instance.AddAmountToTotal(coinValue);
 			
 			MonoSingleton<ScoreManager>.Instance.AddCoinTypesCollected(new List<GameObject>(1){newRaycastCoin});
 		}
@@ -519,10 +519,10 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			return;
 		}
 		
-		var gObjs = RaycastCoins(e.Position);
+		var coinHits = RaycastCoins(e.Position);
 		
-		foreach(var gObj in gObjs){
-			var newRaycastCoin = gObj.collider.gameObject;
+		foreach(var coinHit in coinHits){
+			var newRaycastCoin = coinHit.collider.gameObject;
 			
 			if(newRaycastCoin.GetComponent<Coin>().coinCanBeTouched == false){
 				return;
@@ -552,10 +552,10 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			return;
 		}
 		
-		var gObjs = RaycastCoins(e.Position);
+		var coinHits = RaycastCoins(e.Position);
 		
-		foreach(var gObj in gObjs){
-			var newRaycastCoin = gObj.collider.gameObject;
+		foreach(var coinHit in coinHits){
+			var newRaycastCoin = coinHit.collider.gameObject;
 			
 			if(newRaycastCoin.GetComponent<Coin>().coinCanBeTouched == false){
 				return;
@@ -638,7 +638,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			int diff = newScoreBonusTime - scoreBonusTime;
 			end = end.AddSeconds(diff * 3);
 			MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(diff * 3);
-			timeFactory.CreateAnAnimateBonusTime(diff*3, new Vector3(scoreLabel.transform.position.x + 50, scoreLabel.transform.position.y));
+			timeFactory.CreateAndAnimateBonusTime(diff*3, new Vector3(scoreLabel.transform.position.x + 50, scoreLabel.transform.position.y));
 			scoreBonusTime += diff;
 		}
 	}
@@ -784,7 +784,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			
 			MonoSingleton<ScoreManager>.Instance.AddMatchToLargest(matchAmount);
 			MonoSingleton<ScoreManager>.Instance.AddNumCoinsToTotal(touchList.Count);
-			MonoSingleton<ScoreManager>.Instance.AddAmountToToal(checkAmt);
+			MonoSingleton<ScoreManager>.Instance.AddAmountToTotal(checkAmt);
 			
 			MonoSingleton<ScoreManager>.Instance.AddCoinTypesCollected(touchList);
 
@@ -854,7 +854,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 					
 					end = end.AddSeconds(10);
 					MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(10);
-					timeFactory.CreateAnAnimateBonusTime(10, new Vector3(scoreLabel.transform.position.x + 250, scoreLabel.transform.position.y + 100));
+					timeFactory.CreateAndAnimateBonusTime(10, new Vector3(scoreLabel.transform.position.x + 250, scoreLabel.transform.position.y + 100));
 
 					textFactory.PunchMatchText("5x " + collectionNames[i]);
 					
@@ -886,7 +886,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 
 				end = end.AddSeconds(secBonus);
 				MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(secBonus);
-				timeFactory.CreateAnAnimateBonusTime(secBonus, new Vector3(scoreLabel.transform.position.x + 250, scoreLabel.transform.position.y + 100));
+				timeFactory.CreateAndAnimateBonusTime(secBonus, new Vector3(scoreLabel.transform.position.x + 250, scoreLabel.transform.position.y + 100));
 
 				textFactory.PunchMatchText("VARIETY MATCH!");
 				
@@ -1029,7 +1029,7 @@ public sealed class EuroManager : MonoSingleton<EuroManager> {
 			int time = 120;
 			end = end.AddSeconds(time);
 			MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(time);
-			timeFactory.CreateAnAnimateBonusTime(time, new Vector3(scoreLabel.transform.position.x + 50, scoreLabel.transform.position.y));
+			timeFactory.CreateAndAnimateBonusTime(time, new Vector3(scoreLabel.transform.position.x + 50, scoreLabel.transform.position.y));
 		}
 		
 		//+% chance to have five of a kind

@@ -365,7 +365,7 @@ public sealed class Manager : MonoSingleton<Manager> {
                         // Eleven seconds are added while the display shows ten, because this
                         // branch also subtracts one second below.
                         end = end.AddSeconds(11);
-                        timeFactory.CreateAnAnimateBonusTime(10, go.transform.position);
+                        timeFactory.CreateAndAnimateBonusTime(10, go.transform.position);
                         MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(10);
                     }
                     else if (go.GetComponent<Coin>().state == CoinState.STATE_SHINY)
@@ -386,7 +386,7 @@ public sealed class Manager : MonoSingleton<Manager> {
                     end = end.AddSeconds(-1);
                 }
                 MonoSingleton<ScoreManager>.Instance.AddNumCoinsToTotal(1);
-                MonoSingleton<ScoreManager>.Instance.AddAmountToToal(val);
+                MonoSingleton<ScoreManager>.Instance.AddAmountToTotal(val);
                 MonoSingleton<ScoreManager>.Instance.AddCoinTypesCollected(new List<GameObject>(1) {go});
             }
         }
@@ -479,7 +479,7 @@ public sealed class Manager : MonoSingleton<Manager> {
             int bonusTime = tempScoreBonusTime - scoreBonusTime;
             end = end.AddSeconds(bonusTime*3);
             MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj((bonusTime*3));
-            timeFactory.CreateAnAnimateBonusTime(bonusTime * 3, new Vector3(scoreLabel.transform.position.x + 50, scoreLabel.transform.position.y));
+            timeFactory.CreateAndAnimateBonusTime(bonusTime * 3, new Vector3(scoreLabel.transform.position.x + 50, scoreLabel.transform.position.y));
             
             scoreBonusTime += bonusTime;
         }
@@ -582,7 +582,7 @@ public sealed class Manager : MonoSingleton<Manager> {
                 MonoSingleton<ScoreManager>.Instance.LastAmountCollected = matchAmount;
                 MonoSingleton<ScoreManager>.Instance.AddMatchToLargest(matchAmount);
                 MonoSingleton<ScoreManager>.Instance.AddNumCoinsToTotal(touchList.Count);
-                MonoSingleton<ScoreManager>.Instance.AddAmountToToal(matchVal);
+                MonoSingleton<ScoreManager>.Instance.AddAmountToTotal(matchVal);
                 MonoSingleton<ScoreManager>.Instance.AddCoinTypesCollected(touchList);
 
                 CalculateScore();
@@ -625,11 +625,11 @@ public sealed class Manager : MonoSingleton<Manager> {
                     // and adds 10 seconds, once per type.
                     if(coinChecks[i] >= 5){
                         List<Coin> possibleSparkles = sArray.ToList().FindAll(c => c.state == CoinState.STATE_NORMAL);
-                        Coin toBeCat =possibleSparkles[UnityEngine.Random.Range(0, possibleSparkles.Count)];
-                        AddEffect(toBeCat, CoinState.STATE_SHINY);
+                        Coin coinToBeSpecial =possibleSparkles[UnityEngine.Random.Range(0, possibleSparkles.Count)];
+                        AddEffect(coinToBeSpecial, CoinState.STATE_SHINY);
                         end = end.AddSeconds(10);
                         MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(10);
-                        timeFactory.CreateAnAnimateBonusTime(10, new Vector3(scoreLabel.transform.position.x + 250, scoreLabel.transform.position.y + 100));
+                        timeFactory.CreateAndAnimateBonusTime(10, new Vector3(scoreLabel.transform.position.x + 250, scoreLabel.transform.position.y + 100));
                         textFactory.PunchMatchText("5x " + coinMessages[i]);
                         MonoSingleton<ScoreManager>.Instance.AddFiveTimesMatch();
                     }
@@ -640,8 +640,8 @@ public sealed class Manager : MonoSingleton<Manager> {
                 if(pennyCount > 0 && nickleCount > 0 && dimeCount > 0 && quarterCount > 0){
                     int amt = 0;
                     List<Coin> possibleSparkles = sArray.ToList().FindAll(c => c.state == CoinState.STATE_NORMAL);
-                    Coin toBeCat =possibleSparkles[UnityEngine.Random.Range(0, possibleSparkles.Count)];
-                    AddEffect(toBeCat, CoinState.STATE_SHINY);
+                    Coin coinToBeSpecial =possibleSparkles[UnityEngine.Random.Range(0, possibleSparkles.Count)];
+                    AddEffect(coinToBeSpecial, CoinState.STATE_SHINY);
                     if(halfCount > 0){
                         if(dollarCount > 0) {
                             amt = 15;
@@ -654,7 +654,7 @@ public sealed class Manager : MonoSingleton<Manager> {
                     }
                     end = end.AddSeconds(amt);
                     MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(amt);
-                    timeFactory.CreateAnAnimateBonusTime(amt, new Vector3(scoreLabel.transform.position.x + 250, scoreLabel.transform.position.y + 100));
+                    timeFactory.CreateAndAnimateBonusTime(amt, new Vector3(scoreLabel.transform.position.x + 250, scoreLabel.transform.position.y + 100));
                     textFactory.PunchMatchText("VARIETY MATCH!");
                     MonoSingleton<ScoreManager>.Instance.AddVarietyMatch();
                 }
@@ -701,8 +701,8 @@ public sealed class Manager : MonoSingleton<Manager> {
             ResetGameBoard();
             for (int i=0; i < currentShinies.Count; i++){ 
                 List<Coin> possibleSparkles = sArray.ToList().FindAll(c => c.state == CoinState.STATE_NORMAL);
-                Coin toBeCat =possibleSparkles[UnityEngine.Random.Range(0, possibleSparkles.Count)];
-                AddEffect(toBeCat, CoinState.STATE_SHINY);
+                Coin coinToBeSpecial =possibleSparkles[UnityEngine.Random.Range(0, possibleSparkles.Count)];
+                AddEffect(coinToBeSpecial, CoinState.STATE_SHINY);
             }
             MonoSingleton<AudioManager>.Instance.PlaySound(MonoSingleton<AudioManager>.Instance.gameStartCoinsDropSound);
         };
@@ -758,10 +758,10 @@ public sealed class Manager : MonoSingleton<Manager> {
             textFactory.PunchBonusRoundText();
             // The bonus round grants two extra minutes and keeps raising the target until time
             // runs out.
-            int i = 120;
-            end = end.AddSeconds(i);
-            MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(i);
-            timeFactory.CreateAnAnimateBonusTime(i, new Vector3(scoreLabel.transform.position.x + 50, scoreLabel.transform.position.y));
+            int time = 120;
+            end = end.AddSeconds(time);
+            MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(time);
+            timeFactory.CreateAndAnimateBonusTime(time, new Vector3(scoreLabel.transform.position.x + 50, scoreLabel.transform.position.y));
         }
         int rand = UnityEngine.Random.Range(0, 10);
         // When fewer pennies exist than the units digit needs, the digit is lowered to the penny

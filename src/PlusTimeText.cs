@@ -14,7 +14,7 @@ public class PlusTimeText : MonoBehaviour
     /// Spawns a green "+secs" popup at a world position and flies it toward the upper right of the
     /// foreground view.
     /// </summary>
-    public void CreateAnAnimateBonusTime(int secs, Vector3 pos)
+    public void CreateAndAnimateBonusTime(int secs, Vector3 pos)
     {
         StartCoroutine(animateAndDestroyTime(secs, pos));
     }

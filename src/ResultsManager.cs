@@ -11,7 +11,7 @@ public sealed class ResultsManager : MonoSingleton<ResultsManager>
         scoreLabel,
         roundLabel,
         coinsCollectedLabel,
-        largestMatchLaebl,
+        largestMatchLabel,
         varietyMatchesLabel,
         fiveTimesMatchesLabel,
         extraTimeLabel
@@ -27,7 +27,7 @@ public sealed class ResultsManager : MonoSingleton<ResultsManager>
         resultsLabels[(int)ResultsWindowLabels.coinsCollectedLabel].text = sm.NumCoinsCollected.ToString();
         // LargestMatchTotal is in hundredths; 250 shows as 2.50 in the current culture's currency
         // format.
-        resultsLabels[(int)ResultsWindowLabels.largestMatchLaebl].text = string.Format("{0:c}", sm.LargestMatchTotal / 100.0f);
+        resultsLabels[(int)ResultsWindowLabels.largestMatchLabel].text = string.Format("{0:c}", sm.LargestMatchTotal / 100.0f);
         resultsLabels[(int)ResultsWindowLabels.varietyMatchesLabel].text = sm.NumVarietyMatches.ToString();
         resultsLabels[(int)ResultsWindowLabels.fiveTimesMatchesLabel].text = sm.NumFiveTimesMatches.ToString();
         // Formats seconds as m:ss, e.g. 125 becomes "2:05".

@@ -190,7 +190,7 @@ public sealed class ScoreManager : MonoSingleton<ScoreManager>, INotifyPropertyC
         return PlayerPrefsX.GetInt("EuroHighScore", 0);
     }
 
-    public void AddAmountToToal(int amnt)
+    public void AddAmountToTotal(int amnt)
     {
         TotalAmountCollected += amnt;
     }

@@ -552,7 +552,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 				{
 					// Adds the 10 seconds that the text shown and the score object record.
 					end = end.AddSeconds(10);
-					timeFactory.CreateAnAnimateBonusTime(10, objHit.transform.position);
+					timeFactory.CreateAndAnimateBonusTime(10, objHit.transform.position);
 					
 					MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(10);
 					
@@ -576,7 +576,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 			}
 			
 			MonoSingleton<ScoreManager>.Instance.AddNumCoinsToTotal(1);
-			MonoSingleton<ScoreManager>.Instance.AddAmountToToal(coinAmt);
+			MonoSingleton<ScoreManager>.Instance.AddAmountToTotal(coinAmt);
 			MonoSingleton<ScoreManager>.Instance.AddCoinTypesCollected(new List<GameObject>(1){objHit});
 		}
 	}
@@ -697,7 +697,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 				// Add count + 10 seconds to the total time
 				int secsToAdd = 10 + touchList.Count;
 				end = end.AddSeconds(secsToAdd);
-				timeFactory.CreateAnAnimateBonusTime(secsToAdd, g.transform.position);
+				timeFactory.CreateAndAnimateBonusTime(secsToAdd, g.transform.position);
 				
 				MonoSingleton<ScoreManager>.Instance.AddExtraTimeToScoreObj(secsToAdd);
 				
@@ -714,7 +714,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 			int timeBonus = (score - scoreBonusTime) / 100;
 			
 			end = end.AddSeconds(timeBonus * 3);
-			timeFactory.CreateAnAnimateBonusTime(timeBonus * 3, new Vector3(scoreLabel.transform.position.x + 50 , scoreLabel.transform.position.y));
+			timeFactory.CreateAndAnimateBonusTime(timeBonus * 3, new Vector3(scoreLabel.transform.position.x + 50 , scoreLabel.transform.position.y));
 			
 			scoreBonusTime += (timeBonus * 100);
 			Debug.Log(timeBonus);
@@ -867,7 +867,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 			
 			MonoSingleton<ScoreManager>.Instance.LastAmountCollected = matchAmount;
 			MonoSingleton<ScoreManager>.Instance.AddNumCoinsToTotal(touchList.Count);
-			MonoSingleton<ScoreManager>.Instance.AddAmountToToal(coinSum);
+			MonoSingleton<ScoreManager>.Instance.AddAmountToTotal(coinSum);
 			MonoSingleton<ScoreManager>.Instance.AddCoinTypesCollected(touchList);
 			
 			// Do something about incrementing the score
@@ -923,7 +923,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 				AddEffect(spotToChange, CoinState.STATE_SHINY);
 
 				end = end.AddSeconds(10);
-				timeFactory.CreateAnAnimateBonusTime(10, new Vector3(scoreLabel.transform.position.x + 250 , scoreLabel.transform.position.y + 100));
+				timeFactory.CreateAndAnimateBonusTime(10, new Vector3(scoreLabel.transform.position.x + 250 , scoreLabel.transform.position.y + 100));
 			}
 			
 			// At least one penny, nickel, dime and quarter
@@ -951,7 +951,7 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 				}
 				
 				end = end.AddSeconds(bonusTime);
-				timeFactory.CreateAnAnimateBonusTime(bonusTime, new Vector3(scoreLabel.transform.position.x + 200 , scoreLabel.transform.position.y + 100));
+				timeFactory.CreateAndAnimateBonusTime(bonusTime, new Vector3(scoreLabel.transform.position.x + 200 , scoreLabel.transform.position.y + 100));
 			}
 		
 			// SetMatch Amount should only move to the next round after we're done dropping everything in
@@ -978,11 +978,11 @@ public sealed class TutorialManager : MonoSingleton<TutorialManager> {
 		
 		MonoSingleton<AudioManager>.Instance.PlaySound(MonoSingleton<AudioManager>.Instance.bonusCoinSound, 1f);
 		
-		GameObject thingToScale = (GameObject)Instantiate(efx, c.transform.position, Quaternion.identity);
-		Vector3 viewPos = thingToScale.transform.position;
-		viewPos.y +=5;
-		thingToScale.transform.position = viewPos;
-		thingToScale.transform.parent = c.transform;
+		GameObject effect = (GameObject)Instantiate(efx, c.transform.position, Quaternion.identity);
+		Vector3 pos = effect.transform.position;
+		pos.y +=5;
+		effect.transform.position = pos;
+		effect.transform.parent = c.transform;
 		c.state = cs;	
 	}
 

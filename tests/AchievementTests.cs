@@ -61,7 +61,7 @@ public class AchievementTests : Play
 		Achievement score = am.achievementList.First(a => a.displayName == "Score");
 
 		// "$" amounts are cents shown as currency.
-		Stats.AddAmountToToal(100);
+		Stats.AddAmountToTotal(100);
 		Assert.Equal("Money Collected - $1.00", Label("AchievementText"));
 
 		Stats.Score = 9;
