@@ -17,7 +17,7 @@ public class MenuTests : Play
 		Wait(0.2f);
 	}
 
-	// ---- job 4: in-game menus ----
+	// ---- in-game menus ----
 
 	[Fact]
 	public void SettingsMenuPausesRestartsAndQuits() {
@@ -90,7 +90,7 @@ public class MenuTests : Play
 		Assert.Equal("Tutorial", Application.loadedLevelName);
 	}
 
-	// ---- job 5: main menu ----
+	// ---- main menu ----
 
 	[Fact]
 	public void PlayGoesToTheTutorialUntilItIsCompleted() {
